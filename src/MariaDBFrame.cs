@@ -51,9 +51,9 @@ namespace DbConfigurationTool
                 );
         }
 
-        public override ConnectionString.ConnectionProperties GetConnectionProperties()
+        public override BravaTia.Shared.Db.ConnectionString.ConnectionProperties GetConnectionProperties()
         {
-            ConnectionString.ConnectionProperties connectionProperties = new ConnectionString.ConnectionProperties();
+            BravaTia.Shared.Db.ConnectionString.ConnectionProperties connectionProperties = new BravaTia.Shared.Db.ConnectionString.ConnectionProperties();
             try
             {
                 connectionProperties.Server = serverNameInput.Text.ToString();

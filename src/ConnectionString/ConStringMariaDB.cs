@@ -7,6 +7,7 @@
 using MySqlConnector;
 using BravaTia.Shared.Db.ConnectionString;
 using BravaTia.Shared.Db.Enums;
+using NStack;
 using Serilog;
 using System;
 using Terminal.Gui;

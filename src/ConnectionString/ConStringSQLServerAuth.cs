@@ -6,6 +6,7 @@
  */
 using BravaTia.Shared.Db.ConnectionString;
 using BravaTia.Shared.Db.Enums;
+using NStack;
 using Serilog;
 using System;
 using System.Data.SqlClient;
