@@ -53,6 +53,7 @@ namespace DbConfigurationTool
 		[STAThread]
 		public static void Main(string[] args)
 		{
+			Log.Logger = new LoggerConfiguration().MinimumLevel.Debug().WriteTo.File("DbConfigurationTool.log").CreateLogger();
 			// Console.SetWindowSize is supported only on Windows, so other platforms keep their
 			// terminal size. The 117 by 32 size fits the 31-row window below the one-row menu.
 			if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
@@ -149,6 +150,7 @@ namespace DbConfigurationTool
 				
 				Application.Run();
 			}
+			Log.CloseAndFlush();
 		}
 		
 		static void BuildDbTypesRadioGroup(Window window)
