@@ -135,6 +135,7 @@ namespace SqlServerStandIn
             var password = Deobfuscate(login, 44);
             var database = ReadLoginString(login, 68);
             var reply = new MemoryStream();
+            ushort doneStatus = 0x0002;
             if (!string.Equals(user, _user, StringComparison.OrdinalIgnoreCase) || password != _password)
             {
                 WriteError(reply, 18456, 14, $"Login failed for user '{user}'.");
@@ -153,10 +154,9 @@ namespace SqlServerStandIn
                 WriteEnvChange(reply, 1, Encoding.Unicode.GetBytes(database), "master");
                 WriteEnvChange(reply, 7, new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }, null);
                 WriteEnvChange(reply, 4, Encoding.Unicode.GetBytes("4096"), "4096");
-                WriteDone(reply, 0x0000);
-                return reply.ToArray();
+                doneStatus = 0x0000;
             }
-            WriteDone(reply, 0x0002);
+            WriteDone(reply, doneStatus);
             return reply.ToArray();
         }
 

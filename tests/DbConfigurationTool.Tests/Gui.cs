@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using DbConfigurationTool;
 using Terminal.Gui;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
