@@ -363,7 +363,7 @@ namespace DbConfigurationTool
 				}
 				else
 				{
-					connectionstringCreated = null;
+					connectionstringCreated.Text = "";
 				}
 			}
 			catch (Exception ex)
@@ -388,16 +388,16 @@ namespace DbConfigurationTool
 
 		private static void ApproveBtn_Clicked() 
 		{
-			// The string written to the file is built with true as the helper's second argument.
-			// The string that CheckConnection opens is built separately with false.
-			var conString = ConnectionStringHelper.BuildConnectionString(_selectedFrame.GetConnectionProperties(), true, _selectedDbType, Log.Logger);
-			
 			// CreateText runs before the test, so every click replaces temp.dat. On success it
 			// gets the type and string, and otherwise a starred diagnostic block.
 			using (StreamWriter outputFile = File.CreateText("temp.dat"))
 			{
 				try
 				{
+					// The string written to the file is built with true as the helper's second argument.
+					// The string that CheckConnection opens is built separately with false.
+					var conString = ConnectionStringHelper.BuildConnectionString(_selectedFrame.GetConnectionProperties(), true, _selectedDbType, Log.Logger);
+
 					if (CheckConnection())
 					{
 						outputFile.WriteLine(_selectedDbType);

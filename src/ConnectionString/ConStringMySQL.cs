@@ -67,7 +67,7 @@ namespace DbConfigurationTool.ConnectionString
                 }
                 finally
                 {
-                    connection.Close();
+                    connection?.Close();
                 }
             }
             catch (Exception)

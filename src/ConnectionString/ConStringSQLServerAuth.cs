@@ -67,7 +67,7 @@ namespace DbConfigurationTool.ConnectionString
                 }
                 finally
                 {
-                    sqlConnection.Close();
+                    sqlConnection?.Close();
                 }
                 // The success path returns from inside the try. The outer catch falls through to
                 // the final return, where isConnected is still false.

@@ -67,7 +67,7 @@ namespace DbConfigurationTool.ConnectionString
                 }
                 finally
                 {
-                    sqlConnection.Close();
+                    sqlConnection?.Close();
                 }
             }
             catch (Exception)

@@ -138,16 +138,28 @@ namespace DbConfigurationTool.Tests
         {
             var folder = Gui.NewFolder();
             var stayedOpen = false;
+            string block = null;
             var boxes = Gui.Run(folder,
                 () => Gui.FillMariaDb("not-the-password"),
+                () => Gui.Click("Approve"),
+                () =>
+                {
+                    block = File.ReadAllText(Path.Combine(folder, "temp.dat"));
+                    Program.dbTypesRadioGroup.SelectedItem = 0;
+                    Program.msSQL_SQLAuthFrame.serverNameInput.Text = "127.0.0.1";
+                    Program.msSQL_SQLAuthFrame.databaseNameInput.Text = "shop";
+                    Program.msSQL_SQLAuthFrame.maxPoolSizeInput.Text = "-1";
+                },
                 () => Gui.Click("Approve"),
                 () => stayedOpen = true);
 
             Assert.True(stayedOpen);
-            Assert.Contains("Access denied", Assert.Single(boxes));
-            var block = File.ReadAllText(Path.Combine(folder, "temp.dat"));
+            Assert.Equal(2, boxes.Count);
+            Assert.Contains("Access denied", boxes[0]);
             Assert.StartsWith("***\nSelected DbType: MariaDB\n", block);
             Assert.Contains("Test connection for chosen DbType failed.", block);
+            Assert.Contains("Parameters for creating connection string not provided correctly", boxes[1]);
+            Assert.StartsWith("***\nSelected DbType: MsSqlAuthentication\nParameters for creating connection string not provided correctly", File.ReadAllText(Path.Combine(folder, "temp.dat")));
         }
 
         private static int FreePort()
