@@ -25,8 +25,7 @@ namespace DbConfigurationTool.ConnectionString
             {
                 // A null result is turned into an exception, so a null and a thrown failure both
                 // reach the same catch, which shows a box and returns null.
-                var conString = ConnectionStringHelper.BuildConnectionString(connectionProperties, true, DatabaseTypes.MariaDB, Log.Logger) ?? throw new Exception("Failed to create connection string");
-                return conString;
+                return ConnectionStringHelper.BuildConnectionString(connectionProperties, true, DatabaseTypes.MariaDB, Log.Logger) ?? throw new Exception("Failed to create connection string");
             }
             catch (Exception)
             {

@@ -30,8 +30,7 @@ namespace DbConfigurationTool.ConnectionString
             {
                 // Throwing on a null result sends both a missing string and a helper exception
                 // into the same catch, which asks the user to fill in all parameters.
-                var conString = ConnectionStringHelper.BuildConnectionString(connectionProperties, true, DatabaseTypes.MySql, Log.Logger) ?? throw new Exception("Failed to create connection string");
-                return conString;
+                return ConnectionStringHelper.BuildConnectionString(connectionProperties, true, DatabaseTypes.MySql, Log.Logger) ?? throw new Exception("Failed to create connection string");
             }
             catch (Exception)
             {

@@ -30,8 +30,7 @@ namespace DbConfigurationTool.ConnectionString
             {
                 // The helper's null result becomes an exception so that it is handled by the same
                 // catch as a thrown build error. In both cases the caller gets null.
-                var conString = ConnectionStringHelper.BuildConnectionString(connectionProperties, true, DatabaseTypes.MsSqlAuthentication, Log.Logger) ?? throw new Exception("Failed to create connection string");
-                return conString;
+                return ConnectionStringHelper.BuildConnectionString(connectionProperties, true, DatabaseTypes.MsSqlAuthentication, Log.Logger) ?? throw new Exception("Failed to create connection string");
             }
             catch (Exception)
             {

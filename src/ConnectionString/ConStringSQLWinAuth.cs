@@ -29,8 +29,7 @@ namespace DbConfigurationTool.ConnectionString
             {
                 // A null from the helper is converted to an exception, so the catch below handles
                 // both cases in one place.
-                var conString = ConnectionStringHelper.BuildConnectionString(connectionProperties, true, DatabaseTypes.MsSqlWindowsAuthentication, Log.Logger) ?? throw new Exception("Failed to create connection string");
-                return conString;
+                return ConnectionStringHelper.BuildConnectionString(connectionProperties, true, DatabaseTypes.MsSqlWindowsAuthentication, Log.Logger) ?? throw new Exception("Failed to create connection string");
             }
             catch (Exception ex)
             {
