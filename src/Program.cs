@@ -72,7 +72,7 @@ namespace DbConfigurationTool
 				var top = Application.Top;
 				// This one rectangle is shared by all four parameter frames, so each fills the
 				// same place inside dbParamsFrame.
-				var frameMenu = new Rect(0, 0, 74, 17);
+				var paramsFrameRect = new Rect(0, 0, 74, 17);
 				var menu = new MenuBar(new MenuBarItem[] {
 					new MenuBarItem ("_File", new MenuItem []{
 						new MenuItem ("_Quit", "", () => { Application.RequestStop(); })
@@ -127,12 +127,12 @@ namespace DbConfigurationTool
 				ButtonsFrame.Add(createConBtn, testConnectionBtn, approveBtn);
 				
 				// init all frames
-				mariaDBFrame = new MariaDBFrame(frameMenu, $"{DatabaseTypes.MariaDB}");
+				mariaDBFrame = new MariaDBFrame(paramsFrameRect, $"{DatabaseTypes.MariaDB}");
 				// Each frame is built once here and reused. The radio handler only swaps which one
 				// sits in dbParamsFrame.
-				msSQL_WinAuthFrame = new MSSQL_WinAuthFrame(frameMenu, $"{DatabaseTypes.MsSqlWindowsAuthentication}");
-				msSQL_SQLAuthFrame = new MSSQL_SQLAuthFrame(frameMenu, $"{DatabaseTypes.MsSqlAuthentication}");
-				mySQLFrame = new MySqlFrame(frameMenu, $"{DatabaseTypes.MySql}");
+				msSQL_WinAuthFrame = new MSSQL_WinAuthFrame(paramsFrameRect, $"{DatabaseTypes.MsSqlWindowsAuthentication}");
+				msSQL_SQLAuthFrame = new MSSQL_SQLAuthFrame(paramsFrameRect, $"{DatabaseTypes.MsSqlAuthentication}");
+				mySQLFrame = new MySqlFrame(paramsFrameRect, $"{DatabaseTypes.MySql}");
 				
 				dbTypeFrame.Add(dbParamsFrame, ButtonsFrame);
 				
@@ -188,7 +188,7 @@ namespace DbConfigurationTool
 				// after it, unless the password argument already carried its value with = or :.
 				// For example, "-password secret -server db" logs as "***, ***, -server, db" after
 				// the path, while "password=secret" masks only itself.
-				Log.Debug("Command line arguments:... {0}", string.Join(", ", args.Select((v, i) => IsPasswordArgument(v) || (i > 0 && IsPasswordArgument(args[i - 1]) && !args[i - 1].Contains('=') && !args[i - 1].Contains(':')) ? "***" : v.ToString()))); // log all the command line arguments
+				Log.Debug("Command line arguments:... {0}", string.Join(", ", args.Select((v, i) => IsPasswordArgument(v) || (i > 0 && IsPasswordArgument(args[i - 1]) && !args[i - 1].Contains('=') && !args[i - 1].Contains(':')) ? "***" : v))); // log all the command line arguments
 
 				var arguments = new Arguments(args);
 
@@ -203,10 +203,10 @@ namespace DbConfigurationTool
 
 				// The parse ignores case, so "mysql" and "MySql" both match. A missing value or an
 				// unknown name throws into the catch below.
-				var dbTypeInt = Enum.Parse<DatabaseTypes>(arguments.GetValue("dbtype"), true);
+				var dbType = Enum.Parse<DatabaseTypes>(arguments.GetValue("dbtype"), true);
 				BaseConnectionString stringConnectionByType = null;
 
-				switch (dbTypeInt)
+				switch (dbType)
 				{
 					case DatabaseTypes.MySql:
 						stringConnectionByType = new ConStringMySQL();
@@ -225,7 +225,7 @@ namespace DbConfigurationTool
 						// is none of the four handled members.
 						throw new ApplicationException("unknown db type");
 				}
-				CreateAndReturnConnectionString(parameters, dbTypeInt.ToString(), stringConnectionByType);
+				CreateAndReturnConnectionString(parameters, dbType.ToString(), stringConnectionByType);
 			}
 			catch (Exception ex)
 			{
@@ -350,10 +350,10 @@ namespace DbConfigurationTool
             
             try
 			{
-				var conString = _selectedFrame.GetConnectionProperties();
-				if (conString != null)
+				var connectionProperties = _selectedFrame.GetConnectionProperties();
+				if (connectionProperties != null)
 				{
-					var builtConString = ConnectionStringHelper.BuildConnectionString(conString, true, _selectedDbType, Log.Logger);
+					var builtConString = ConnectionStringHelper.BuildConnectionString(connectionProperties, true, _selectedDbType, Log.Logger);
 					// The text field is updated only for a non-empty result, so a failed build
 					// leaves the previous text in place.
 					if (!ustring.IsNullOrEmpty(builtConString))
