@@ -1,4 +1,4 @@
-using BravaTia.Shared.Db;
+using BravaTia.Shared.Db.ConnectionString;
 using BravaTia.Shared.Db.Enums;
 using DbConfigurationTool.DbFrames;
 using NStack;
@@ -56,9 +56,9 @@ namespace DbConfigurationTool
                 );
         }
 
-        public override BravaTia.Shared.Db.ConnectionString.ConnectionProperties GetConnectionProperties()
+        public override ConnectionProperties GetConnectionProperties()
         {
-            BravaTia.Shared.Db.ConnectionString.ConnectionProperties connectionProperties = new BravaTia.Shared.Db.ConnectionString.ConnectionProperties();
+            ConnectionProperties connectionProperties = new ConnectionProperties();
             try
             {
                 connectionProperties.Server = serverNameInput.Text.ToString();
